@@ -80,9 +80,8 @@ namespace CameraCapture
                     }
                 }
 
-                // Must match the path acceptphoto reports; both join kFolder and KFile as plain
-                // strings.
-                saveImageFile = System.IO.Path.Combine(new string[] { App.kFolder + App.KFile });
+                // Must match the path acceptphoto reports; both put KFile in kFolder.
+                saveImageFile = System.IO.Path.Combine(new string[] { App.kFolder, App.KFile });
 
                 if (System.IO.File.Exists(saveImageFile))
                 {
@@ -101,6 +100,7 @@ namespace CameraCapture
                 {
                     App.vResolution = ImageToResize.Height;
                 }
+                ImageResolution.Text = App.wResolution + "x" + App.vResolution;
 
                 // Create new Image from camera image 
                 Graphics grNew = null;

@@ -37,8 +37,8 @@ namespace CameraCapture
 
             myEncoderParameters = new System.Drawing.Imaging.EncoderParameters();
 
-            // Shows the configured size; a zero side is filled from the camera only at the first
-            // shot, and this label is not refreshed then.
+            // Shows the configured size; a zero side is filled from the camera at the first shot,
+            // and takephoto refreshes this label then.
             ImageResolution.Text = App.wResolution + "x" + App.vResolution;
 
             //Create an ImageCodecInfo object that contains the JPEG codec.
@@ -199,7 +199,6 @@ namespace CameraCapture
 
         private void ClosePreview(object sender, RoutedEventArgs e)
         {
-            PreviewPhoto.Source = null;
             ThumbButton.IsEnabled = true;
             CameraContainer.Visibility = Visibility.Visible;
             PreviewContainer.Visibility = Visibility.Hidden;
@@ -207,14 +206,13 @@ namespace CameraCapture
 
         /// <summary>
         /// Writes the saved image path into CameraCaptureR.txt in the program folder, as UTF-16,
-        /// then exits with code 0. The path is kFolder and KFile joined as plain strings, so
-        /// kFolder must end with a separator.
+        /// then exits with code 0. The path is KFile in kFolder.
         /// </summary>
         private void acceptphoto()
         {
             string fNameR = "CameraCaptureR.txt";
             string CurPath = System.AppDomain.CurrentDomain.BaseDirectory;
-            string saveImageFile = System.IO.Path.Combine(new string[] { App.kFolder + App.KFile });
+            string saveImageFile = System.IO.Path.Combine(new string[] { App.kFolder, App.KFile });
             string resultsPath = System.IO.Path.Combine(new string[] { CurPath + fNameR });
 
             // Delete if already exists from prior run
