@@ -197,9 +197,10 @@ namespace CameraCapture
                 PreviewPhoto.Source = HeroImage;
                 HeroImage.EndInit();
 
-                // When no resize happened, imgNew is the camera bitmap itself, so this disposes
-                // that frame too.
+                // When no resize happened, imgNew is the camera bitmap itself; disposing a bitmap
+                // twice is harmless, so the camera frame is disposed in both cases.
                 imgNew.Dispose();
+                ImageToResize.Dispose();
 
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
@@ -208,12 +209,16 @@ namespace CameraCapture
                 Storyboard stb = new Storyboard();
                 // Fades the live picture from 0.1 back to 1 over 0.4 seconds to show that a shot
                 // was taken. Stopping on completion removes the animation, so Opacity returns to
-                // its base value.
+                // its base value. The storyboard is shared by every shot, so the handler removes
+                // itself.
                 stb = this.Resources["Storyboard_TakePhoto"] as Storyboard;
-                stb.Completed += (d, f) =>
+                System.EventHandler onCompleted = null;
+                onCompleted = (d, f) =>
                 {
                     stb.Stop();
+                    stb.Completed -= onCompleted;
                 };
+                stb.Completed += onCompleted;
                 stb.Begin();
 
                 // These are set only after a successful save, so OK and the thumbnail always refer

@@ -143,6 +143,7 @@ namespace CameraCapture
         /// </summary>
         protected override void OnActivated(EventArgs e)
         {
+            base.OnActivated(e);
             f_StartCamera();
         }
         private void OnSelectionChanged(object sender,
@@ -156,10 +157,16 @@ namespace CameraCapture
             f_StartCamera();
         }
 
+        /// <summary>
+        /// Starts the selected device; with no device found nothing is selected, and nothing starts.
+        /// </summary>
         private void f_StartCamera()
         {
             WebCameraId id = (WebCameraId)comboBox.SelectedItem;
-            webCameraControl.StartCapture(id);
+            if (id != null)
+            {
+                webCameraControl.StartCapture(id);
+            }
         }
 
         private void OnStopButtonClick(object sender, RoutedEventArgs e)
