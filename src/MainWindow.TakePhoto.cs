@@ -71,11 +71,11 @@ namespace CameraCapture
                 {
                     if (x.Name == "PhotoThumb")
                     {
-                        System.Windows.Media.Imaging.BitmapImage HeroImage2 = new System.Windows.Media.Imaging.BitmapImage();
-                        HeroImage2.BeginInit();
-                        HeroImage2.UriSource = null;
-                        HeroImage2.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
-                        x.Source = HeroImage2;
+                        System.Windows.Media.Imaging.BitmapImage EmptyThumb = new System.Windows.Media.Imaging.BitmapImage();
+                        EmptyThumb.BeginInit();
+                        EmptyThumb.UriSource = null;
+                        EmptyThumb.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
+                        x.Source = EmptyThumb;
                         break;
                     }
                 }
@@ -188,14 +188,14 @@ namespace CameraCapture
                 // OnLoad reads the whole file at EndInit and then lets it go, so the next shot can
                 // delete it. IgnoreImageCache makes WPF read the same path again instead of
                 // showing the previous shot from its cache.
-                System.Windows.Media.Imaging.BitmapImage HeroImage = new System.Windows.Media.Imaging.BitmapImage();
-                HeroImage.BeginInit();
-                HeroImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                HeroImage.CacheOption = BitmapCacheOption.OnLoad;
-                HeroImage.UriSource = new Uri(saveImageFile, UriKind.RelativeOrAbsolute);
-                imageLoad.Source = HeroImage;
-                PreviewPhoto.Source = HeroImage;
-                HeroImage.EndInit();
+                System.Windows.Media.Imaging.BitmapImage SavedPhoto = new System.Windows.Media.Imaging.BitmapImage();
+                SavedPhoto.BeginInit();
+                SavedPhoto.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+                SavedPhoto.CacheOption = BitmapCacheOption.OnLoad;
+                SavedPhoto.UriSource = new Uri(saveImageFile, UriKind.RelativeOrAbsolute);
+                imageLoad.Source = SavedPhoto;
+                PreviewPhoto.Source = SavedPhoto;
+                SavedPhoto.EndInit();
 
                 // When no resize happened, imgNew is the camera bitmap itself; disposing a bitmap
                 // twice is harmless, so the camera frame is disposed in both cases.
@@ -213,7 +213,7 @@ namespace CameraCapture
                 // itself.
                 stb = this.Resources["Storyboard_TakePhoto"] as Storyboard;
                 System.EventHandler onCompleted = null;
-                onCompleted = (d, f) =>
+                onCompleted = (sender, args) =>
                 {
                     stb.Stop();
                     stb.Completed -= onCompleted;

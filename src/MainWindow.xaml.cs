@@ -101,14 +101,14 @@ namespace CameraCapture
                 foreach (WebCameraId videoDevice in comboBox.Items)
                 {
 
-                    Button d = new Button();
-                    d.Name = "id_" + id;
-                    d.Content = videoDevice.Name;
-                    d.Margin = new Thickness { Top = 12 };
-                    d.Background = new SolidColorBrush(Colors.Transparent);
-                    d.Foreground = new SolidColorBrush(Colors.DarkGray);
-                    d.Height = 52;
-                    d.Click += (Obj, Ev) =>
+                    Button deviceButton = new Button();
+                    deviceButton.Name = "id_" + id;
+                    deviceButton.Content = videoDevice.Name;
+                    deviceButton.Margin = new Thickness { Top = 12 };
+                    deviceButton.Background = new SolidColorBrush(Colors.Transparent);
+                    deviceButton.Foreground = new SolidColorBrush(Colors.DarkGray);
+                    deviceButton.Height = 52;
+                    deviceButton.Click += (Obj, Ev) =>
                     {
 
                         // Reset every device button so that only the clicked one stays
@@ -127,7 +127,7 @@ namespace CameraCapture
                         ((Button)Obj).Foreground = new SolidColorBrush(Colors.Black);
                         f_StartCamera();
                     };
-                    DevicesStack.Children.Add(d);
+                    DevicesStack.Children.Add(deviceButton);
 
                 };
 
@@ -186,7 +186,7 @@ namespace CameraCapture
         /// Toggles between the first two devices and needs at least two entries; cameraid records
         /// which one is active.
         /// </summary>
-        private void swicth_camera_event(object sender, RoutedEventArgs e)
+        private void switch_camera_event(object sender, RoutedEventArgs e)
         {
             if (cameraid == 0)
             {
