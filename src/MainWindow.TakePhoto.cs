@@ -81,7 +81,7 @@ namespace CameraCapture
                 }
 
                 // Must match the path acceptphoto reports; both put KFile in kFolder.
-                saveImageFile = System.IO.Path.Combine(new string[] { App.kFolder, App.KFile });
+                saveImageFile = System.IO.Path.Combine(App.kFolder, App.KFile);
 
                 if (System.IO.File.Exists(saveImageFile))
                 {
@@ -162,7 +162,7 @@ namespace CameraCapture
                         myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, 100L);
                         break;
                     default:
-                        myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, (long)App.ImageQuality);
+                        myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, App.ImageQuality);
                         break;
                 }
 
@@ -206,12 +206,11 @@ namespace CameraCapture
                 GC.WaitForPendingFinalizers();
 
                 // Animate
-                Storyboard stb = new Storyboard();
                 // Fades the live picture from 0.1 back to 1 over 0.4 seconds to show that a shot
                 // was taken. Stopping on completion removes the animation, so Opacity returns to
                 // its base value. The storyboard is shared by every shot, so the handler removes
                 // itself.
-                stb = this.Resources["Storyboard_TakePhoto"] as Storyboard;
+                Storyboard stb = this.Resources["Storyboard_TakePhoto"] as Storyboard;
                 System.EventHandler onCompleted = null;
                 onCompleted = (sender, args) =>
                 {

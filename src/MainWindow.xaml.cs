@@ -34,9 +34,6 @@ namespace CameraCapture
 
             ThumbButton.IsEnabled = false;
 
-
-            myEncoderParameters = new System.Drawing.Imaging.EncoderParameters();
-
             // Shows the configured size; a zero side is filled from the camera at the first shot,
             // and takephoto refreshes this label then.
             ImageResolution.Text = App.wResolution + "x" + App.vResolution;
@@ -129,7 +126,7 @@ namespace CameraCapture
                     };
                     DevicesStack.Children.Add(deviceButton);
 
-                };
+                }
 
                 // Preselects the first device so that the first activation has a camera to start.
                 comboBox.SelectedItem = comboBox.Items[0];
@@ -219,8 +216,8 @@ namespace CameraCapture
         {
             string fNameR = "CameraCaptureR.txt";
             string CurPath = System.AppDomain.CurrentDomain.BaseDirectory;
-            string saveImageFile = System.IO.Path.Combine(new string[] { App.kFolder, App.KFile });
-            string resultsPath = System.IO.Path.Combine(new string[] { CurPath + fNameR });
+            string saveImageFile = System.IO.Path.Combine(App.kFolder, App.KFile);
+            string resultsPath = System.IO.Path.Combine(CurPath, fNameR);
 
             // Delete if already exists from prior run
             if (System.IO.File.Exists(resultsPath))
